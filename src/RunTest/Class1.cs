@@ -19,7 +19,7 @@ namespace Consola
                 Console.WriteLine("Usage Mode: RunTest <<path>>");
                 return;
             }
-            EjecutaTestDesdefichero(args[0].ToString());
+            EjecutaTestDesdefichero(args[0]);
         }
 
         public static void progreso(object t, MyEventArgs m)
@@ -28,7 +28,6 @@ namespace Consola
         }
        public  static void EjecutaTestDesdefichero(String path)
         {
-            DateTime inicio = DateTime.Now;
             var t = new TestRunner();
             t.OnProgress += new MyEventHandler(progreso);
             List<ABA_Test> tests = null;
